@@ -1,0 +1,7 @@
+namespace WelvaNix;
+
+public enum BraroToType
+{
+    Model,
+    AddIn
+}

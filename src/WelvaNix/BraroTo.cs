@@ -389,7 +389,7 @@ public class BraroTo
             Environment.CurrentDirectory = Path.GetTempPath();
 
 
-            string pAddInFolder = mTBESTApplication.BaseLayersPath + @"\Tools\Addins\";
+            string pAddInFolder = mTBESTApplication.BaseLayersPath + @"\Tools\AddIns\";
             var fileList = FileFunctions.GetFiles(pAddInFolder, true);
 
 

@@ -99,4 +99,32 @@ public class SubscriptionTests
         Assert.True(LicenseFilesTools.CheckExpirationDate(DateTime.Today));
         Assert.False(LicenseFilesTools.CheckExpirationDate(DateTime.Today.AddDays(-1)));
     }
+
+    [Fact]
+    public void ModelFileUpdate_IsRecordedOnTheServer()
+    {
+        // The server stand-in serves the host folder's server/, beside Temp
+        string updates = Path.Combine(Environment.GetEnvironmentVariable("Temp"), "..", "server", "ModFiles", "TBEST50", "ModelUpdates");
+        string[] before = Directory.GetFiles(updates);
+
+        new DrataDex { ModelName = "MetroRidership" }.SendModelFileUpdateInfo();
+
+        string record = File.ReadAllText(Directory.GetFiles(updates).Except(before).Single());
+        Assert.StartsWith("MetroRidership," + Environment.MachineName + ",", record);
+    }
+
+    [Fact]
+    public async Task InstallProduct_IsRefusedWithAnExpiredLicence()
+    {
+        string host = NewHost();
+        string installed = PlaceModel(host, "MetroRidership");
+        byte[] before = File.ReadAllBytes(installed);
+        var licenses = new DrataDexs();
+        licenses.List.Add(new DrataDex { ModelName = "MetroRidership", ExpirationDate = DateTime.Today.AddDays(-1), ModelSubsciption = "1",
+            ModelURL = "https://www.tbestmods.example/ModFiles/TBEST50/DownloadableModels/MetroRidership" });
+        var product = new BraroTo(host) { ProductName = "MetroRidership", ProductType = BraroToType.Model, Filename = "TBESTModelEquation" };
+
+        Assert.False(await product.InstallProduct(new TBESTFramework.App.TBESTApplication(), licenses, true));
+        Assert.Equal(before, File.ReadAllBytes(installed));
+    }
 }

@@ -57,9 +57,10 @@ namespace TBESTFramework.Management
         public Task Load()
         {
             string folder = Path.Combine(system.SourcePath, "Scenarios");
+            string model = system.ModelName;
             List.Clear();
             if (Directory.Exists(folder))
-                List.AddRange(Directory.GetDirectories(folder).Select(n => new TBESTScenario { ModelName = system.ModelName }));
+                List.AddRange(Directory.GetDirectories(folder).Select(n => new TBESTScenario { ModelName = model }));
             return Task.CompletedTask;
         }
     }

@@ -40,8 +40,8 @@ public class BraroTo
         if (File.Exists(Fullpathname))
         {
             var version = FileVersionInfo.GetVersionInfo(Fullpathname);
-            tbestVersionOut = version.ProductVersion;
-            tbestVersionOut = tbestVersionOut.Substring(0, tbestVersionOut.LastIndexOf('.') + 3);
+            tbestVersionOut = version.ProductVersion ?? "";
+            tbestVersionOut = tbestVersionOut.Substring(0, Math.Min(tbestVersionOut.LastIndexOf('.') + 3, tbestVersionOut.Length));
         }
 
         return tbestVersionOut;
@@ -94,8 +94,7 @@ public class BraroTo
                         }
                         else
                         {
-                            if (!silentmode) System.Windows.Forms.MessageBox.Show("The TBEST " + this.ProductName + " model files have been updated.", "CalvoDor Solutions Model Subscription");
-                            outvalue = true;
+                            if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model files have not been installed.", "CalvoDor Solutions Model Subscription");
                         }
                     }
                     else
@@ -351,13 +350,15 @@ public class BraroTo
                 }
             else
             {
-                await UpdateModelFiles(mTBESTApplication, license);
+                if (!await UpdateModelFiles(mTBESTApplication, license))
+                    return DownloadHostedModelRet;
             }
             boolOut = true;
         }
 
-        catch (Exception)
+        catch (Exception ex)
         {
+            TBESTFramework.Utilities.ErrorHandling.ErrHandlerMsg(ex);
         }
 
         finally

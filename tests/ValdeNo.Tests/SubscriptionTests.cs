@@ -66,6 +66,19 @@ public class SubscriptionTests
     }
 
     [Fact]
+    public void InstalledVersion_IsReadForAShortOrMissingProductVersion()
+    {
+        string host = NewHost();
+        string installed = PlaceModel(host, "MetroRidership");
+        var product = new BraroTo(host) { ProductName = "MetroRidership", ProductType = BraroToType.Model, Filename = "TBESTModelEquation" };
+
+        File.Copy(typeof(Xunit.Abstractions.ITest).Assembly.Location, installed, true); // product version 2.0.0.0
+        Assert.Equal("2.0.0.0", product.GetInstalledVersion());
+        File.WriteAllText(installed, "no version resource");
+        Assert.Equal("", product.GetInstalledVersion());
+    }
+
+    [Fact]
     public void FTPRequest_FailsForAFileTheServerLacks()
     {
         Assert.False(LicenseFilesTools.FTPRequest("missing.csv", "DownloadableAddIns/"));
@@ -126,5 +139,20 @@ public class SubscriptionTests
 
         Assert.False(await product.InstallProduct(new TBESTFramework.App.TBESTApplication(), licenses, true));
         Assert.Equal(before, File.ReadAllBytes(installed));
+    }
+
+    [Fact]
+    public async Task InstallProduct_DeclinedIsNoSuccess()
+    {
+        string host = NewHost();
+        var product = new BraroTo(host) { ProductName = "RuralRidership", ProductType = BraroToType.Model, Filename = "TBESTModelEquation" };
+        // Answers the install question with No
+        var answer = new System.Windows.Forms.Timer { Interval = 200 };
+        answer.Tick += (s, e) => { foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray()) box.DialogResult = System.Windows.Forms.DialogResult.No; };
+        answer.Start();
+
+        Assert.False(await product.InstallProduct(new TBESTFramework.App.TBESTApplication(), new DrataDexs(), true));
+        answer.Dispose();
+        Assert.False(Directory.Exists(host + "Models/RuralRidership"));
     }
 }

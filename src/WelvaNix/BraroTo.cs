@@ -69,58 +69,55 @@ public class BraroTo
         try
         {
             DrataDex license = lic.List.Find(n => (n.ModelName == ProductName | n.AddIns.Contains(ProductName)) & LicenseFilesTools.CheckExpirationDate(n.ExpirationDate));
-            if (this != null)
+            if (ProductType == BraroToType.Model)
             {
-                if (ProductType == BraroToType.Model)
+                string iVersion = this.GetInstalledVersion();
+                if (string.IsNullOrEmpty(iVersion))
                 {
-                    string iVersion = this.GetInstalledVersion();
-                    if (string.IsNullOrEmpty(iVersion))
+                    if (System.Windows.Forms.MessageBox.Show("Are you sure you want to install the " + this.ProductName + " files on this computer?", "CalvoDor Solutions Model Subscription", System.Windows.Forms.MessageBoxButtons.YesNoCancel) == System.Windows.Forms.DialogResult.Yes)
                     {
-                        if (System.Windows.Forms.MessageBox.Show("Are you sure you want to install the " + this.ProductName + " files on this computer?", "CalvoDor Solutions Model Subscription", System.Windows.Forms.MessageBoxButtons.YesNoCancel) == System.Windows.Forms.DialogResult.Yes)
+                        if (await this.DownloadHostedModel(tbestapp, license))
                         {
-                            if (await this.DownloadHostedModel(tbestapp, license))
+                            var myModels = new Models(tbestapp.BaseLayersPath + @"Models\", tbestapp.LocalPath + @"\Models\");
+                            if (myModels.ReturnModel(this.ProductName) == null)
                             {
-                                var myModels = new Models(tbestapp.BaseLayersPath + @"Models\", tbestapp.LocalPath + @"\Models\");
-                                if (myModels.ReturnModel(this.ProductName) == null)
-                                {
-                                    if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model failed to install. Please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
-                                }
-                                else
-                                {
-                                    if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model has been successfully installed. Please restart TBEST to intialize the model files.", "CalvoDor Solutions Model Subscription");
-                                    outvalue = true;
-                                }
+                                if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model failed to install. Please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
                             }
-                        }
-                        else
-                        {
-                            if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model files have not been installed.", "CalvoDor Solutions Model Subscription");
+                            else
+                            {
+                                if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model has been successfully installed. Please restart TBEST to intialize the model files.", "CalvoDor Solutions Model Subscription");
+                                outvalue = true;
+                            }
                         }
                     }
                     else
                     {
-                        if (!await this.UpdateModelFiles(tbestapp, license))
-                        {
-                            if (!silentmode) System.Windows.Forms.MessageBox.Show("The TBEST " + this.ProductName + " model files have not been updated. Please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
-                        }
-                        else
-                        {
-                            if (!silentmode) System.Windows.Forms.MessageBox.Show("The TBEST " + this.ProductName + " model files have been updated.", "CalvoDor Solutions Model Subscription");
-                            outvalue = true;
-                        }
+                        if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " model files have not been installed.", "CalvoDor Solutions Model Subscription");
                     }
                 }
                 else
                 {
-                    if (!this.DownloadAddIn(tbestapp, license))
+                    if (!await this.UpdateModelFiles(tbestapp, license))
                     {
-                        if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " Add-In failed to install.", "CalvoDor Solutions Model Subscription", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        if (!silentmode) System.Windows.Forms.MessageBox.Show("The TBEST " + this.ProductName + " model files have not been updated. Please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
                     }
                     else
                     {
-                        if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " Add-In was successfully installed and can be accessed under the TBEST Tools menu.", "CalvoDor Solutions Model Subscription", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        if (!silentmode) System.Windows.Forms.MessageBox.Show("The TBEST " + this.ProductName + " model files have been updated.", "CalvoDor Solutions Model Subscription");
                         outvalue = true;
                     }
+                }
+            }
+            else
+            {
+                if (!this.DownloadAddIn(tbestapp, license))
+                {
+                    if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " Add-In failed to install.", "CalvoDor Solutions Model Subscription", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
+                else
+                {
+                    if (!silentmode) System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " Add-In was successfully installed and can be accessed under the TBEST Tools menu.", "CalvoDor Solutions Model Subscription", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    outvalue = true;
                 }
             }
         }

@@ -166,8 +166,8 @@ public class BraroTo
             }
 
             string modelurl = license.ModelURL;
-            int HeadeerLen = "https://www.tbestmods.example/ModFiles/TBEST50/DownloadableModels/".Length;
-            string pDownloadModelFolder = modelurl.Substring(HeadeerLen, modelurl.Length - HeadeerLen);
+            int HeaderLen = "https://www.tbestmods.example/ModFiles/TBEST50/DownloadableModels/".Length;
+            string pDownloadModelFolder = modelurl.Substring(HeaderLen, modelurl.Length - HeaderLen);
 
 
 
@@ -190,7 +190,7 @@ public class BraroTo
             var myModels = new Models(mTBESTApplication.BaseLayersPath + @"Models\", mTBESTApplication.LocalPath + @"\Models\");
             TransitSystem pSystem = null;
             string pModelName = "";
-            for (int i = 0, loopTo = myModels.List.Count - 1; i <= loopTo; i++)
+            for (int i = 0; i < myModels.List.Count; i++)
             {
                 var pModelSettings = myModels.List[i];
                 pModelName = pModelSettings.ModelName;
@@ -203,7 +203,7 @@ public class BraroTo
                     }
 
                     // ' Update Systems as well
-                    for (int n = 0, loopTo1 = mTBESTApplication.TransitSystems.List.Count - 1; n <= loopTo1; n++)
+                    for (int n = 0; n < mTBESTApplication.TransitSystems.List.Count; n++)
                     {
                         pSystem = mTBESTApplication.TransitSystems.List[n];
 
@@ -286,8 +286,8 @@ public class BraroTo
                 return DownloadHostedModelRet;
             }
 
-            int HeadeerLen = "https://www.tbestmods.example/ModFiles/TBEST50/".Length;
-            string pDownloadModelFolder = license.ModelURL.Substring(HeadeerLen, license.ModelURL.Length - HeadeerLen);
+            int HeaderLen = "https://www.tbestmods.example/ModFiles/TBEST50/".Length;
+            string pDownloadModelFolder = license.ModelURL.Substring(HeaderLen, license.ModelURL.Length - HeaderLen);
 
             if (!LicenseFilesTools.FTPRequest(strInternetLicenseFileName, pDownloadModelFolder + "/"))
                 {

@@ -139,7 +139,7 @@ public class BraroTo
         bool UpdateModelFilesRet = false;
 
         bool boolOut = false;
-        string strInternetLicenseFileName = "TBESTModelEquation.dll";
+        string strInternetFileName = "TBESTModelEquation.dll";
 
 
         try
@@ -171,7 +171,7 @@ public class BraroTo
 
 
 
-            if (!LicenseFilesTools.FTPRequest(strInternetLicenseFileName, "DeployedModels/" + pDownloadModelFolder + "/"))
+            if (!LicenseFilesTools.FTPRequest(strInternetFileName, "DeployedModels/" + pDownloadModelFolder + "/"))
             {
                 System.Windows.Forms.MessageBox.Show("The " + this.ProductName + " Model Files could not be accessed on the server. Please verify that this machine is connected to the internet.  If unable to connect, please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
                 UpdateModelFilesRet = false;
@@ -181,7 +181,7 @@ public class BraroTo
             Cursor.Current = Cursors.WaitCursor;
 
 
-            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetLicenseFileName);
+            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetFileName);
 
             // 'Read the FTP Line and get the results
             if (!File.Exists(Filepath))
@@ -259,7 +259,7 @@ public class BraroTo
     bool boolOut = false;
 
     // following file is on FTP server
-    string strInternetLicenseFileName = "tbest-model-download.csv";
+    string strInternetFileName = "tbest-model-download.csv";
 
         try
         { 
@@ -289,7 +289,7 @@ public class BraroTo
             int HeaderLen = "https://www.tbestmods.example/ModFiles/TBEST50/".Length;
             string pDownloadModelFolder = license.ModelURL.Substring(HeaderLen, license.ModelURL.Length - HeaderLen);
 
-            if (!LicenseFilesTools.FTPRequest(strInternetLicenseFileName, pDownloadModelFolder + "/"))
+            if (!LicenseFilesTools.FTPRequest(strInternetFileName, pDownloadModelFolder + "/"))
                 {
                 MessageBox.Show("The " + license.ModelName + " Model Files could not be accessed on the server. Please verify that this machine is connected to the internet. If unable to connect, please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
                 DownloadHostedModelRet = false;
@@ -298,7 +298,7 @@ public class BraroTo
 
                 Cursor.Current = Cursors.WaitCursor;
 
-            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetLicenseFileName);
+            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetFileName);
 
             // 'Read the FTP Line and get the results
             if (!File.Exists(Filepath))

@@ -40,10 +40,10 @@ public class BraroTos
 
         
 
-        string strInternetLicenseFileName = "deployedproducts.csv";
+        string strInternetFileName = "deployedproducts.csv";
 
         // 'Create the FTP Request
-        if (!LicenseFilesTools.FTPRequest(strInternetLicenseFileName, ""))
+        if (!LicenseFilesTools.FTPRequest(strInternetFileName, ""))
 
         {
             MessageBox.Show("The CalvoDor Solutions product list could not be intitiated. Please verify that this machine is connected to the internet. If unable to connect, please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");
@@ -51,7 +51,7 @@ public class BraroTos
         else
 
         {
-            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetLicenseFileName);
+            string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetFileName);
 
             if (!File.Exists(Filepath))
             {

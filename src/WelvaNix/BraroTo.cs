@@ -133,9 +133,9 @@ public class BraroTo
 
     public async Task<bool> UpdateModelFiles(TBESTApplication mTBESTApplication, DrataDex license)
     {
-        /// ' Download And Update Model Files
-        /// ' Replaces model files saved in TBEST folders
-        /// ' All TBEST systems are also updated
+        // Download And Update Model Files
+        // Replaces model files saved in TBEST folders
+        // All TBEST systems are also updated
         bool UpdateModelFilesRet = false;
 
         bool boolOut = false;
@@ -183,7 +183,7 @@ public class BraroTo
 
             string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetFileName);
 
-            // 'Read the FTP Line and get the results
+            // Read the FTP Line and get the results
             if (!File.Exists(Filepath))
                 return UpdateModelFilesRet;
 
@@ -202,7 +202,7 @@ public class BraroTo
                         File.Copy(Filepath, mTBESTApplication.BaseLayersPath + @"Models\" + pModelName + @"\TBESTModelEquation.dll");
                     }
 
-                    // ' Update Systems as well
+                    // Update Systems as well
                     for (int n = 0; n < mTBESTApplication.TransitSystems.List.Count; n++)
                     {
                         pSystem = mTBESTApplication.TransitSystems.List[n];
@@ -217,7 +217,7 @@ public class BraroTo
                                 await pSystem.Scenarios.Load();
                             }
 
-                            // ' Test for Model and is validated
+                            // Test for Model and is validated
                             if (pModelValidated & (pSystem.Scenarios.List[0].ModelName ?? "") == (pModelName ?? ""))
                             {
                                 File.Delete(pSystem.SourcePath + @"\Model\" + pModelName + @"\TBESTModelEquation.dll");
@@ -253,7 +253,7 @@ public class BraroTo
 
     public async Task<bool> DownloadHostedModel(TBESTApplication mTBESTApplication, DrataDex license )
     {
-    /// ' Download And Extract zipped TBEST Model files
+    // Download And Extract zipped TBEST Model files
     bool DownloadHostedModelRet = false;
 
     bool boolOut = false;
@@ -279,7 +279,7 @@ public class BraroTo
 
         var myModels = new Models(mTBESTApplication.BaseLayersPath + @"Models\", mTBESTApplication.LocalPath + @"\Models\");
 
-            // 'test to see if model is already deployed
+            // test to see if model is already deployed
             if (myModels.ReturnModel(license.ModelName) != null)
                 {
                 DownloadHostedModelRet = false;
@@ -300,11 +300,11 @@ public class BraroTo
 
             string Filepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), strInternetFileName);
 
-            // 'Read the FTP Line and get the results
+            // Read the FTP Line and get the results
             if (!File.Exists(Filepath))
                 return DownloadHostedModelRet;
 
-            // 'Get the URL of the .CAB file on and Post (needs renaming)
+            // Get the URL of the .CAB file on and Post (needs renaming)
 
             string filetext = FileFunctions.GetTextFile(Filepath);
             string[] records = filetext.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
@@ -333,7 +333,7 @@ public class BraroTo
                 return DownloadHostedModelRet;
             }
 
-            // 'Get the model file from the DLL
+            // Get the model file from the DLL
             if (myModels.ReturnModel(sysModelName) is null)
                 {
                 string localCabFilepath = Path.Combine(Environment.GetEnvironmentVariable("Temp"), Cabfilename);
@@ -370,9 +370,9 @@ public class BraroTo
     public bool DownloadAddIn(TBESTApplication mTBESTApplication, DrataDex license)
     {
 
-        //'Download Plug-Ins for TBEST
-        //'This function downloads zipped Plug-Ins, unzips and deploys them in the TBEST file structure
-        //'Files are accessed via the license key
+        // Download Plug-Ins for TBEST
+        // This function downloads zipped Plug-Ins, unzips and deploys them in the TBEST file structure
+        // Files are accessed via the license key
 
         bool boolOut = false;
         try
@@ -383,7 +383,7 @@ public class BraroTo
                 return boolOut;
             }
 
-            //'Set the current directory to the temp directory
+            // Set the current directory to the temp directory
             Environment.CurrentDirectory = Path.GetTempPath();
 
 
@@ -391,7 +391,7 @@ public class BraroTo
             var fileList = FileFunctions.GetFiles(pAddInFolder, true);
 
 
-            //' check for active files first
+            // check for active files first
             foreach (string file in fileList)
             {
                 if (pAddInFolder + file == pAddInFolder + ProductName)
@@ -401,8 +401,8 @@ public class BraroTo
     }
             }
 
-            // ' checl if Folder exits, if not recreate or,
-            // ' test if locked because active, if active cancle update
+            // check if Folder exists, if not recreate or,
+            // test if locked because active, if active cancel update
             if (Directory.Exists(pAddInFolder + ProductName))
             {
                 MessageBox.Show("Unable to create or delete the TBEST Add-In directory at: " + pAddInFolder + ProductName + ". Please contact CalvoDor Solutions Technical Support at www.tbestmods.example for more information.", "CalvoDor Solutions Model Subscription");

@@ -35,14 +35,13 @@ public class BraroTos
 
     public void Load( string TBESTPath)
     {
-        //' Load the internet Deployed Product URL
-        //'
+        // Load the internet Deployed Product URL
 
         
 
         string strInternetFileName = "deployedproducts.csv";
 
-        // 'Create the FTP Request
+        // Create the FTP Request
         if (!LicenseFilesTools.FTPRequest(strInternetFileName, ""))
 
         {

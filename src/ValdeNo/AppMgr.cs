@@ -1,12 +1,8 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Data;
-using System.Data.SQLite;
 using System.Threading;
 using System.IO;
-using System.Management;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 

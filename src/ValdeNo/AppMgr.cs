@@ -31,10 +31,10 @@ namespace ValdeNo
 					AppMgr p_appmgr = new AppMgr();
 					p_appmgr.ExitRequested += p_ExitRequested;
 
-					Task Obj = p_appmgr.StartAsync( strArgs );
+					Task startup = p_appmgr.StartAsync( strArgs );
 					// Not awaited here: the message loop must start first, and any fault from
 					// startup then closes the application instead of going unobserved.
-					HandleExceptions( Obj );
+					HandleExceptions( startup );
 
 					// Runs without a form; the loop ends only through ExitRequested or a startup
 					// failure.
@@ -152,8 +152,7 @@ namespace ValdeNo
 
 			AssemblyName objAsmName = new AssemblyName( args.Name );
 			// Look in the installation's bin folder
-			string strTemp = objAsmName.Name;
-			string p_strFilename = Path.Combine( pth, strTemp + ".dll" );
+			string p_strFilename = Path.Combine( pth, objAsmName.Name + ".dll" );
 
 			Console.WriteLine( p_strFilename );
 

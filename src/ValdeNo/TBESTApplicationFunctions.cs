@@ -69,7 +69,7 @@ namespace ValdeNo
                
                 if (await mTBESTApplication.TransitSystems.Load(true) == false) Environment.Exit(0);
 
-                if (strArgs.GetLength(0) > 0)
+                if (strArgs.Length > 0)
                 {
                     LoadArgument = strArgs[0];
                 }

@@ -9,7 +9,6 @@ using TBESTFramework.Management;
 using TBESTFramework.Utilities;
 using WelvaNix;
 
-#nullable disable
 namespace ValdeNo
 {
     static class TBESTApplicationFunctions
